@@ -1,0 +1,10 @@
+using Lycoris.Core.Object;
+
+namespace Lycoris.Physics.Bullet.Colliders
+{
+    public interface IBulletCollider : Collider
+    {
+        CollisionShape CollisionShape { get; }
+        RigidBody RigidBody { get; }
+    }
+}
