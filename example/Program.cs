@@ -42,7 +42,7 @@ if (physics.Raycast(above, below, out var hit))
 {
     Console.WriteLine($"ray down hits {hit.Collider.GetType().Name} at {hit.Point}");
 }
-foreach (var each in physics.RaycastAll(above, below))
+foreach (var each in physics.RaycastAll(above, below - above))
 {
     Console.WriteLine($"ray down passes {each.Collider.GetType().Name} at {each.Point}");
 }

@@ -71,7 +71,7 @@ namespace Lycoris.Physics.Bullet
         public override List<RaycastHit> RaycastAll(Vector3 raySourcePosition, Vector3 rayDirection)
         {
             BulletSharp.Math.Vector3 raySourcePositionB = raySourcePosition.C();
-            BulletSharp.Math.Vector3 rayDestinationB = rayDirection.C();
+            BulletSharp.Math.Vector3 rayDestinationB = (raySourcePosition + rayDirection).C();
             AllHitsRayResultCallback allRayCallback = new(raySourcePositionB, rayDestinationB);
 
             World.RayTest(raySourcePositionB, rayDestinationB, allRayCallback);
@@ -157,6 +157,11 @@ namespace Lycoris.Physics.Bullet
         {
             World.Dispose();
             World = CreateWorld();
+
+            foreach (IBulletCollider collider in colliders.Values)
+            {
+                World.AddRigidBody(collider.RigidBody);
+            }
         }
     }
 }

@@ -44,7 +44,9 @@ namespace Lycoris.Physics.Bullet.Tests
             physics.Stop();
             Tick(30);
             Assert.Equal(3 - 465 / 3600f, box.Transform.Position.Y, 3);
-            Assert.False(RayDownHits(3, out _));
+            physics.Start();
+            Tick(1);
+            Assert.Equal(3 - 496 / 3600f, box.Transform.Position.Y, 3);
         }
 
         [Theory]
@@ -95,10 +97,10 @@ namespace Lycoris.Physics.Bullet.Tests
         {
             physics.Start();
             Tick(300);
-            var hits = physics.RaycastAll(new Vector3(0, 9, 0), new Vector3(0, -9, 0)).OrderBy(hit => hit.Point.Y);
+            var hits = physics.RaycastAll(new Vector3(0, 9, 0), new Vector3(0, -18, 0)).OrderBy(hit => hit.Point.Y);
             Assert.Equal([ground.FindComponent<BulletBoxCollider>(), body], hits.Select(hit => hit.Collider));
             Assert.Equal([0.5f, 1.5f], hits.Select(hit => float.Round(hit.Point.Y, 2)));
-            Assert.Empty(physics.RaycastAll(new Vector3(20, 9, 0), new Vector3(20, -9, 0)));
+            Assert.Empty(physics.RaycastAll(new Vector3(0, 9, 0), Vector3.Up));
         }
 
         [Fact]
