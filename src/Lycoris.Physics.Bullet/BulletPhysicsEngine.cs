@@ -52,11 +52,8 @@ namespace Lycoris.Physics.Bullet
         {
             hit = null;
 
-            BulletSharp.Math.Vector3 rayFromWorld = rayFrom.C();
-            BulletSharp.Math.Vector3 rayToWorld = rayTo.C();
-
             BulletRayResultCallback callback = new BulletRayResultCallback(rayFrom, rayTo);
-            World.RayTest(rayFromWorld, rayToWorld, callback);
+            World.RayTest(rayFrom.C(), rayTo.C(), callback);
 
             if (!callback.HasHit)
             {
@@ -144,13 +141,11 @@ namespace Lycoris.Physics.Bullet
 
         private DiscreteDynamicsWorld CreateWorld()
         {
-            DiscreteDynamicsWorld world = new(dispatcher, broadphase, null, configuration)
+            return new DiscreteDynamicsWorld(dispatcher, broadphase, null, configuration)
             {
                 DebugDrawer = debugDraw,
                 Gravity = Settings.Gravity.C()
             };
-
-            return world;
         }
 
         private void Clear()

@@ -39,9 +39,7 @@ namespace Lycoris.Physics.Bullet.Colliders
             mass ??= HasColliderFlag(ColliderFlags.Dynamic) ? Mass : 0;
 
             MotionState myMotionState = new DefaultMotionState(Transform.World.C());
-            RigidBody rigidbody = new RigidBody(new RigidBodyConstructionInfo(mass.Value, myMotionState, collisionShape ?? CollisionShape));
-
-            return rigidbody;
+            return new RigidBody(new RigidBodyConstructionInfo(mass.Value, myMotionState, collisionShape ?? CollisionShape));
         }
 
         protected override void Awake()

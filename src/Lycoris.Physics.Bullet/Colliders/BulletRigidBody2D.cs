@@ -90,7 +90,7 @@ namespace Lycoris.Physics.Bullet.Colliders
 
         protected override void Update()
         {
-            Converter.UnsafeConverter.C(RigidBody.WorldTransform).Decompose(out var scale, out var rotation, out var translation);
+            RigidBody.WorldTransform.C().Decompose(out var scale, out var rotation, out var translation);
 
             RigidBody.Activate(true);
 

@@ -4,10 +4,7 @@ namespace Lycoris.Physics.Bullet.Converter
     {
         public static unsafe TR Cast<T, TR>(T input) where T : unmanaged where TR : unmanaged
         {
-            T* pTemp = &input;
-            TR* pConverted = (TR*)pTemp;
-
-            return *pConverted;
+            return *(TR*)&input;
         }
 
         public static BulletSharp.Math.Vector3 C(this Microsoft.Xna.Framework.Vector3 input) => Cast<Microsoft.Xna.Framework.Vector3, BulletSharp.Math.Vector3>(input);
