@@ -13,11 +13,11 @@ namespace Lycoris.Physics.Bullet
 
         public override void DrawLine(ref Vector3 from, ref Vector3 to, ref Vector3 color)
         {
-            Color color2 = new(color.X, color.Y, color.Z, 255f);
+            Color vertexColor = new(color.X, color.Y, color.Z, 255f);
             VertexPositionColor[] vertexData =
             [
-                new VertexPositionColor(from.C(), color2),
-                new VertexPositionColor(to.C(), color2)
+                new VertexPositionColor(from.C(), vertexColor),
+                new VertexPositionColor(to.C(), vertexColor)
             ];
 
             Frame.Shader = basicShader;
@@ -27,11 +27,11 @@ namespace Lycoris.Physics.Bullet
 
         public override void DrawContactPoint(ref Vector3 pointOnB, ref Vector3 normalOnB, float distance, int lifeTime, ref Vector3 color)
         {
-            Color color2 = new(color.X, color.Y, color.Z, 255f);
+            Color vertexColor = new(color.X, color.Y, color.Z, 255f);
             VertexPositionColor[] vertexData =
             [
-                new VertexPositionColor(pointOnB.C(), color2),
-                new VertexPositionColor((pointOnB + normalOnB).C(), color2)
+                new VertexPositionColor(pointOnB.C(), vertexColor),
+                new VertexPositionColor((pointOnB + normalOnB).C(), vertexColor)
             ];
 
             Frame.Shader = basicShader;

@@ -38,8 +38,8 @@ namespace Lycoris.Physics.Bullet.Colliders
         {
             mass ??= HasColliderFlag(ColliderFlags.Dynamic) ? Mass : 0;
 
-            MotionState myMotionState = new DefaultMotionState(Transform.World.C());
-            return new RigidBody(new RigidBodyConstructionInfo(mass.Value, myMotionState, collisionShape ?? CollisionShape));
+            MotionState motionState = new DefaultMotionState(Transform.World.C());
+            return new RigidBody(new RigidBodyConstructionInfo(mass.Value, motionState, collisionShape ?? CollisionShape));
         }
 
         protected override void Awake()

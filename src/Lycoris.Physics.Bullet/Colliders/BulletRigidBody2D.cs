@@ -82,9 +82,9 @@ namespace Lycoris.Physics.Bullet.Colliders
             isDirty = true;
         }
 
-        public void ApplyForce(Vector2 velocity, Vector2 origin = default)
+        public void ApplyForce(Vector2 force, Vector2 origin = default)
         {
-            RigidBody.ApplyForce(new Vector3(velocity.X, velocity.Y, 0), new Vector3(origin.X, origin.Y, 0));
+            RigidBody.ApplyForce(new Vector3(force.X, force.Y, 0), new Vector3(origin.X, origin.Y, 0));
             isDirty = true;
         }
 
