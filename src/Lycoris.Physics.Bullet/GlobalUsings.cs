@@ -11,10 +11,3 @@ global using Lycoris.Pipeline.Serialization;
 global using Microsoft.Xna.Framework;
 global using Microsoft.Xna.Framework.Graphics;
 global using Buffer = System.Buffer;
-
-namespace Lycoris.Physics.Bullet
-{
-    public class GlobalUsings
-    {
-    }
-}
