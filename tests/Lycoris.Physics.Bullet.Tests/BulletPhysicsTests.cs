@@ -9,14 +9,14 @@ using Xunit;
 
 namespace Lycoris.Physics.Bullet.Tests
 {
-    public class JobTests
+    public class BulletPhysicsTests
     {
         private readonly BulletPhysicsEngine physics = new();
         private readonly GameObject ground;
         private readonly GameObject box;
         private readonly BulletRigidBody2D body;
 
-        public JobTests()
+        public BulletPhysicsTests()
         {
             Engine.Load(physics);
             ground = new GameObject { IsStatic = true };
